@@ -347,9 +347,9 @@ namespace RhinoTdynWindTunnel
                     // Ej WindTunnel y WindTunnelCFD
                     foreach (string progname in mainKey.GetSubKeyNames())
                     {
-                        // Contains is a substring match, so every product key whose name includes
-                        // sel_progname is searched.
-                        if (progname.Contains(sel_progname))
+                        // Only the key named sel_progname is searched, ignoring case as registry
+                        // names do.
+                        if (string.Equals(progname, sel_progname, StringComparison.OrdinalIgnoreCase))
                         {
                             companyKey = mainKey.OpenSubKey(progname);
 
@@ -508,24 +508,14 @@ namespace RhinoTdynWindTunnel
         }
 
         /// <summary>
-        /// Orders version lists. The list length decides first, and the values are compared
-        /// pairwise only when lengths match. So [1,2,0] beats [1,-1,1], a release over a beta of
-        /// the same numbers. But a four-element beta list such as [2,1,-1,3] beats any
-        /// three-element release list, whatever the numbers.
+        /// Orders version lists. The values are compared pairwise over the common length, and the
+        /// list length decides only when one list is the start of the other. So [1,2,0] beats
+        /// [1,2,-1,3], a release over a beta of the same numbers, and [10,25,0] beats [2,1,-1,3].
         /// </summary>
         private int CompareLists(List<int> a, List<int> b)
         {
-            if (a.Count < b.Count)
-            {
-                return -1;
-            }
-            else if (a.Count > b.Count)
-            {
-                return 1;
-            }
-
             int typea, typeb;
-            for (var i = 0; i < a.Count; i++)
+            for (var i = 0; i < Math.Min(a.Count, b.Count); i++)
             {
                 typea = a[i];
                 typeb = b[i];
@@ -540,7 +530,7 @@ namespace RhinoTdynWindTunnel
                 }
             }
 
-            return 0;
+            return a.Count.CompareTo(b.Count);
         }
     }
 }
