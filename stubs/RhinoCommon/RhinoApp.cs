@@ -30,8 +30,8 @@ namespace Rhino.Input
 {
     public enum GetResult
     {
-        Cancel = 1,
-        String = 12
+        Cancel,
+        String
     }
 }
 
