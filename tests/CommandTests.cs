@@ -31,6 +31,14 @@ namespace RhinoTdynWindTunnel.Tests
 
     public class RegistryTests : HostTest
     {
+        // Only the folder of the version that must be found holds wt.exe.
+        private void AssertTheRegisteredSimulatorRuns()
+        {
+            string output = Run("meters", "en_US.UTF-8", "TdynWindTunnel", Path.Combine(Temp, "model.igs"));
+            Assert.Contains("wt -import {", output);
+            Assert.Contains("Result: Success", output);
+        }
+
         [Fact]
         public void NewestRegisteredVersionIsStarted()
         {
@@ -39,9 +47,7 @@ namespace RhinoTdynWindTunnel.Tests
                 Register("WindTunnel", version, false);
             }
             Register("WindTunnel", "10.25");
-            string output = Run("meters", "en_US.UTF-8", "TdynWindTunnel", Path.Combine(Temp, "model.igs"));
-            Assert.Contains("wt -import {", output);
-            Assert.Contains("Result: Success", output);
+            AssertTheRegisteredSimulatorRuns();
         }
 
         [Fact]
@@ -49,9 +55,7 @@ namespace RhinoTdynWindTunnel.Tests
         {
             Register("WindTunnelCFD", "11.0", false);
             Register("WindTunnel", "1.0");
-            string output = Run("meters", "en_US.UTF-8", "TdynWindTunnel", Path.Combine(Temp, "model.igs"));
-            Assert.Contains("wt -import {", output);
-            Assert.Contains("Result: Success", output);
+            AssertTheRegisteredSimulatorRuns();
         }
     }
 
