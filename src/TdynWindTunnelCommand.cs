@@ -297,6 +297,7 @@ namespace RhinoTdynWindTunnel
             };
             tdynWindTunnelExe.Start();
             tdynWindTunnelExe.WaitForExit();
+            tdynWindTunnelExe.Dispose();
 
             RhinoApp.WriteLine(Properties.strings.TdynWindTunnelCalled);
 
@@ -367,17 +368,19 @@ namespace RhinoTdynWindTunnel
                                 else
                                     if (CompareLists(sp_version, latest_version) > 0)
                                 {
+                                    latestKey.Close();
                                     latest_version = sp_version;
                                     latestKey = companyKey.OpenSubKey(progversion);
                                 }
                             }
+                            companyKey.Close();
                         }
                     }
 
                     // Camino de SP encontrado
                     if (latestKey != null)
                     {
-                        path = (string)latestKey.GetValue("InstallPath");
+                        path = (string)latestKey.GetValue("InstallPath", "");
                     }
                 }
 
@@ -387,6 +390,8 @@ namespace RhinoTdynWindTunnel
                     break;
                 }
             }
+            latestKey?.Close();
+            rkeys.ForEach(key => key?.Close());
             return path;
         }
 
