@@ -327,7 +327,7 @@ namespace RhinoTdynWindTunnel
         private string FindProgPathfromRegister(string parentpath, string sel_progname, string sel_progver)
         {
             string path = "";
-            RegistryKey companyKey, mainKey, latestKey;
+            RegistryKey progKey, mainKey, latestKey;
             List<int> sp_version, latest_version = new List<int>();
 
             List<RegistryKey> rkeys = new List<RegistryKey>();
@@ -335,7 +335,7 @@ namespace RhinoTdynWindTunnel
             // skipped below.
             rkeys.Add(Registry.CurrentUser.OpenSubKey(parentpath));
             rkeys.Add(Registry.LocalMachine.OpenSubKey(parentpath));
-            companyKey = null;
+            progKey = null;
             latestKey = null;
 
             for (int i = 0; i < rkeys.Count; i++)
@@ -352,10 +352,10 @@ namespace RhinoTdynWindTunnel
                         // names do.
                         if (string.Equals(progname, sel_progname, StringComparison.OrdinalIgnoreCase))
                         {
-                            companyKey = mainKey.OpenSubKey(progname);
+                            progKey = mainKey.OpenSubKey(progname);
 
                             // Ahora buscamos la versión mas nueva instalada
-                            foreach (string progversion in companyKey.GetSubKeyNames())
+                            foreach (string progversion in progKey.GetSubKeyNames())
                             {
                                 sp_version = GetVersion(progversion);
 
@@ -363,17 +363,17 @@ namespace RhinoTdynWindTunnel
                                 if (latest_version.Count == 0)
                                 {
                                     latest_version = sp_version;
-                                    latestKey = companyKey.OpenSubKey(progversion);
+                                    latestKey = progKey.OpenSubKey(progversion);
                                 }
                                 else
                                     if (CompareLists(sp_version, latest_version) > 0)
                                 {
                                     latestKey.Close();
                                     latest_version = sp_version;
-                                    latestKey = companyKey.OpenSubKey(progversion);
+                                    latestKey = progKey.OpenSubKey(progversion);
                                 }
                             }
-                            companyKey.Close();
+                            progKey.Close();
                         }
                     }
 
