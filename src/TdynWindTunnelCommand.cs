@@ -519,17 +519,13 @@ namespace RhinoTdynWindTunnel
         /// </summary>
         private int CompareLists(List<int> a, List<int> b)
         {
-            int typea, typeb;
             for (var i = 0; i < Math.Min(a.Count, b.Count); i++)
             {
-                typea = a[i];
-                typeb = b[i];
-
-                if (typea < typeb)
+                if (a[i] < b[i])
                 {
                     return -1;
                 }
-                else if (typea > typeb)
+                else if (a[i] > b[i])
                 {
                     return 1;
                 }
